@@ -326,4 +326,24 @@ namespace PatchDownloader.Services {
             }
         }
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="Services.IUpdateService")]
+    public interface IUpdateService {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IUpdateService/GetLatest", ReplyAction="http://tempuri.org/IUpdateService/GetLatestResponse")]
+        System.Collections.Generic.List<PatchDownloader.Services.UpdateInfo> GetLatest(int count, int deploymentType, string deploymentName, string baseBuild, string version);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class UpdateServiceClient : System.ServiceModel.ClientBase<PatchDownloader.Services.IUpdateService>, PatchDownloader.Services.IUpdateService {
+        
+        public UpdateServiceClient() {
+        }
+        
+        public System.Collections.Generic.List<PatchDownloader.Services.UpdateInfo> GetLatest(int count, int deploymentType, string deploymentName, string baseBuild, string version) {
+            return base.Channel.GetLatest(count, deploymentType, deploymentName, baseBuild, version);
+        }
+    }
 }
