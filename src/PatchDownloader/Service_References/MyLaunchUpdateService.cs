@@ -328,7 +328,7 @@ namespace PatchDownloader.Services {
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="Services.IUpdateService")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="PatchDownloader.Services.IUpdateService")]
     public interface IUpdateService {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IUpdateService/GetLatest", ReplyAction="http://tempuri.org/IUpdateService/GetLatestResponse")]
