@@ -80,7 +80,8 @@ namespace QuadaRo.Updates.UI.PatchDownloader {
         }
 
         private void app_Exit(object sender, ExitEventArgs e) {
-            e.ApplicationExitCode = ExitCode;
+            if (ExitCode != 0)
+                e.ApplicationExitCode = ExitCode;
             ReleaseMutex();
         }
 

@@ -650,7 +650,12 @@ namespace QuadaRo.Updates.UI.PatchDownloader
             bool bIsInstallerCopied = copyInstaller(downloadFolder, baseDirectory);
 
             if (!bIsInstallerCopied)
+            {
+                IsError = true;
+                State = DisplayState.PatchDownloadError;
+                mainButton.Content = "OK";
                 return;
+            }
 
             //0. read the logging and set a logging path
             string strLogFilePath = Path.Combine(Utility.GetLogsFolder(), "Patching_" + getLogDateTimePart());
@@ -671,6 +676,7 @@ namespace QuadaRo.Updates.UI.PatchDownloader
             catch
             {
                 strLogFilePath = "\"";
+                bIsLoggingOn = false;
             }
             
             Process pInstall = new Process();
