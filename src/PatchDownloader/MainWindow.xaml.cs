@@ -242,13 +242,13 @@ namespace QuadaRo.Updates.UI.PatchDownloader
                 CancelConfirm cconf = new CancelConfirm();
 
                 cconf.Owner = this; //for modality
-                rect1.Visibility = Visibility.Visible;
-                rect2.Visibility = Visibility.Visible;
+                contentShade.Visibility = Visibility.Visible;
+                buttonShade.Visibility = Visibility.Visible;
 
 
                 bool? res = cconf.ShowDialog();
-                rect1.Visibility = Visibility.Collapsed;
-                rect2.Visibility = Visibility.Collapsed;
+                contentShade.Visibility = Visibility.Collapsed;
+                buttonShade.Visibility = Visibility.Collapsed;
  
                 if (res != null)
                 {
@@ -704,9 +704,9 @@ namespace QuadaRo.Updates.UI.PatchDownloader
 
             try
             {
-                string downloadorFile = Path.Combine(installFolder, "PatchInstaller.exe");
-                string downloadorDest = Path.Combine(patchFolder, "PatchInstaller.exe");
-                File.Copy(downloadorFile, downloadorDest, true);
+                string patchInstallerFile = Path.Combine(installFolder, "PatchInstaller.exe");
+                string patchInstallerDest = Path.Combine(patchFolder, "PatchInstaller.exe");
+                File.Copy(patchInstallerFile, patchInstallerDest, true);
 
                 string installerFile = Path.Combine(installFolder, "Microsoft.Deployment.WindowsInstaller.dll");
                 string installerDest = Path.Combine(patchFolder, "Microsoft.Deployment.WindowsInstaller.dll");
@@ -750,7 +750,7 @@ namespace QuadaRo.Updates.UI.PatchDownloader
                 }
 
                 delegateObj = eObj;
-                Action _excep = delegate()
+                Action showError = delegate()
                 {
                     if (!IsError)
                     {
@@ -758,7 +758,7 @@ namespace QuadaRo.Updates.UI.PatchDownloader
                         IsError = true;
                     }
                 };
-                Dispatcher.BeginInvoke(_excep);
+                Dispatcher.BeginInvoke(showError);
             }
 
 

@@ -9,7 +9,7 @@ namespace QuadaRo.Updates
 {
     public static class Utility
     {
-        private const string jic = @".\";
+        private const string defaultFolder = @".\";
         private static string pathforPatches;
         private static string pathforLogs;
         private static string commonInstallsFolder;
@@ -53,7 +53,7 @@ namespace QuadaRo.Updates
         }
         public static String GetLogsFolder()
         {
-            string retPath = jic;
+            string retPath = defaultFolder;
             if (string.IsNullOrEmpty(pathforLogs))
             {
                 string launchDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -102,7 +102,7 @@ namespace QuadaRo.Updates
         }
         public static string GetInstallDownloadFolder(string productCode, string versionFilter, string rtm)
         {
-            string retPath =  jic;
+            string retPath =  defaultFolder;
             try
             {
                 string common = GetCommonInstallsFolder(productCode);
