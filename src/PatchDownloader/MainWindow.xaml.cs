@@ -657,7 +657,7 @@ namespace QuadaRo.Updates.UI.PatchDownloader
                 return;
             }
 
-            //0. read the logging and set a logging path
+            // read the logging and set a logging path
             string strLogFilePath = Path.Combine(Utility.GetLogsFolder(), "Patching_" + getLogDateTimePart());
 
             try
@@ -732,8 +732,7 @@ namespace QuadaRo.Updates.UI.PatchDownloader
 
             if (tsPatchError)
             {
-                ErrorObject eObj, delegateObj;
-                eObj = new ErrorObject();
+                ErrorObject eObj = new ErrorObject();
                 eObj.ErrorCode = eCode;
 
                 strErrorDesc = Utility.StringFromCharBuffer(szErrorText);
@@ -749,12 +748,11 @@ namespace QuadaRo.Updates.UI.PatchDownloader
                         }
                 }
 
-                delegateObj = eObj;
                 Action showError = delegate()
                 {
                     if (!IsError)
                     {
-                        DownloadError = delegateObj.ToString();
+                        DownloadError = eObj.ToString();
                         IsError = true;
                     }
                 };

@@ -122,9 +122,7 @@ namespace QuadaRo.Updates
             }
             box = abd.rc;
             abd = new APPBARDATA();
-            uint retVal = NativeMethods.SHAppBarMessage((uint)TaskBarMessage.GetTaskBarState, ref abd);
-
-            uint flags = retVal;
+            uint flags = NativeMethods.SHAppBarMessage((uint)TaskBarMessage.GetTaskBarState, ref abd);
 
             if (flags == (uint)ABSFlag.ABS_ALWAYSONTOP)
             {

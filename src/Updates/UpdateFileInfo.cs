@@ -56,7 +56,7 @@ namespace QuadaRo.Updates
                 DisplayName = retVal[0];
 
                 IList<int> intVal = patchPackage.ExecuteIntegerQuery("SELECT Value FROM MsiPatchMetadata WHERE Property='AllowRemoval'");
-                Removable = (intVal[0] == 0) ? false : true;
+                Removable = intVal[0] != 0;
 
                 retVal = patchPackage.ExecuteStringQuery("SELECT Sequence FROM MsiPatchSequence");
                 Sequence = new Version(retVal[0]);

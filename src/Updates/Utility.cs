@@ -130,7 +130,7 @@ namespace QuadaRo.Updates
             int i = 0;
             for (i = 0; i < buff.Length; i++)
             {
-                if (buff[i] == (char)0)
+                if (buff[i] == '\0')
                     break;
             }
             return new string(buff, 0, i);
